@@ -70,5 +70,14 @@ namespace Faces.Common
         /// State of face.
         /// </summary>
         public int State { get; set; }
+
+        /// <summary>
+        /// State values beside those of PredictState.
+        /// </summary>
+        public static class ProcessState
+        {
+            public const int NeedClassification = 0;
+            public const int UserConfirmClassification = 4;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Faces.Detector
     public class DesignTimeDbContextFactory : IDesignTimeDbContextFactory<AppDbContext>
     {
         public static ConcurrentCollections.ConcurrentHashSet<string> UsedDatabases = new ConcurrentCollections.ConcurrentHashSet<string>();
-        private static ConcurrentDictionary<string, string> ThumbPaths = new ConcurrentDictionary<string, string>();
+        public static ConcurrentDictionary<string, string> ThumbPaths = new ConcurrentDictionary<string, string>();
         /// <summary>
         /// Caches the thumbnail folder per database, e.g. thumb dir "T" gives "T\Faces". Two
         /// callers racing past ContainsKey both compute and store the same path, which is harmless.

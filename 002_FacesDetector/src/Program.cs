@@ -14,6 +14,12 @@ internal class Program
 {
     private static Task Main(string[] args)
     {
+        // --help or an unknown option prints the parser's text and ends here.
+        if (Parser.Default.ParseArguments<Options>(args) is not Parsed<Options> parsed)
+            return Task.CompletedTask;
+        // The given thumbnail folder stands for the catalog's configured one.
+        if (!string.IsNullOrEmpty(parsed.Value.ThumbPath))
+            DesignTimeDbContextFactory.ThumbPaths[parsed.Value.CatalogName] = Path.Combine(parsed.Value.ThumbPath, "Faces");
         return new HostBuilder()
             .ConfigureServices(
                 (hostContext, s) =>
@@ -29,7 +35,7 @@ internal class Program
                 })
             .RunConsoleAsync();
     }
-    private static void ConfigureServices(ServiceCollection services)
+    internal static void ConfigureServices(ServiceCollection services)
     {
         // DLibObjects is a single shared instance; the workers and repositories are created anew
         // on every resolve.

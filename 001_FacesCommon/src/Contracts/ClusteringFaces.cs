@@ -1,0 +1,7 @@
+namespace Faces.Contracts
+{
+    public class ClusteringFaces
+    {
+        public string CatalogDbName { get; set; }
+    }
+}
