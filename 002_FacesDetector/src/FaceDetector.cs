@@ -45,10 +45,12 @@ namespace Faces.Detector
                 if (repository.FileProcessed(detectFacesMessage.PreviewPath))
                 {
                      logger.LogDebug($"Catalog: {detectFacesMessage.CatalogDbName} Media Item: {detectFacesMessage.MediaItemId} skip - file already processed");
+                    return;
                 }
                 if (!File.Exists(detectFacesMessage.PreviewPath))
                 {
                     logger.LogDebug($"Catalog: {detectFacesMessage.CatalogDbName} Media Item: {detectFacesMessage.MediaItemId} skip - preview file path not found {detectFacesMessage.PreviewPath}");
+                    return;
                 }
                 var facesPath = DesignTimeDbContextFactory.GetThumbPath(catalogDbName);
 
