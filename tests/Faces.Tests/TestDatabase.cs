@@ -1,6 +1,9 @@
+using System.Data.Common;
 using System.Runtime.CompilerServices;
 using Dapper;
 using Faces.Common;
+using Faces.Detector;
+using Microsoft.EntityFrameworkCore;
 using Npgsql;
 
 namespace Faces.Tests;
@@ -32,9 +35,12 @@ public sealed class TestDatabase : IDisposable
         connection.Execute(File.ReadAllText("schema.sql"));
     }
 
-    public NpgsqlConnection Connect(string database = null)
+    /// <summary>
+    /// A connection as the worker makes it.
+    /// </summary>
+    public DbConnection Connect(string database = null)
     {
-        return new NpgsqlConnection($"Host=localhost;Port=5432;Database={database ?? Name};Username=postgres;Password=postgres;");
+        return new DesignTimeDbContextFactory().CreateDbContext(new[] { database ?? Name }).Database.GetDbConnection();
     }
 
     public void Dispose()
