@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Design;
+using Npgsql;
 using System.Collections.Concurrent;
 using System.IO;
 
@@ -33,7 +34,7 @@ namespace Faces.Detector
         {
             var optionsBuilder = new DbContextOptionsBuilder<AppDbContext>();
             var database = args[0];
-            var connectionString = $"Host=localhost;Port=5432;Database={database};Username=postgres;Password=postgres;";
+            var connectionString = new NpgsqlConnectionStringBuilder("Host=localhost;Port=5432;Username=postgres;Password=postgres;") { Database = database }.ConnectionString;
             optionsBuilder.UseNpgsql(connectionString);
             optionsBuilder.EnableSensitiveDataLogging(true);
             var res = new AppDbContext(optionsBuilder.Options);
