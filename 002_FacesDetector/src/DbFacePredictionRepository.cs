@@ -64,7 +64,7 @@ namespace Faces.Detector
         }
         public IList<Face> GetFaces1()
         {
-            return context.Faces.Where(x => !x.Ignore && (x.State == Face.ProcessState.NeedClassification && x.PersonId == null) || x.State == Face.ProcessState.UserConfirmClassification).ToList();
+            return context.Faces.Where(x => !x.Ignore && ((x.State == Face.ProcessState.NeedClassification && x.PersonId == null) || x.State == Face.ProcessState.UserConfirmClassification)).ToList();
         }
         public IEnumerable<FacePrd> GetIgnoreFaces()
         {
