@@ -54,6 +54,7 @@ public partial class ServiceConfigUtils
                 if (key != null)
                 {
                     string userPath = Environment.ExpandEnvironmentVariables(key.GetValue("ProfileImagePath").ToString()) + "\\" + "AppData\\Roaming";
+                    key.Dispose();
                     return Path.Combine(GetTemporaryPath(userPath), "ThumbnailCache");
                 }
             }
