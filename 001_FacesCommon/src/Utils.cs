@@ -93,14 +93,14 @@ namespace Faces.Common
         }
 
         /// <summary>
-        /// Returns true when the last access time is earlier than lastTime; a missing file is never
-        /// reported as changed.
+        /// Returns true when the file was written after lastTime; a missing file is never reported as
+        /// changed.
         /// </summary>
         static bool IsFileChange(string fileName, DateTime lastTime)
         {
             var fi = new FileInfo(fileName);
             if (fi.Exists)
-                return fi.LastAccessTime < lastTime;
+                return fi.LastWriteTime > lastTime;
             else
                 return false;
         }

@@ -19,6 +19,8 @@ public class CommonTests
         Assert.Equal(20, stored.FaceRect.Top);
         Assert.Equal(face.Descriptor, stored.Descriptor);
         Assert.Equal(File.GetLastWriteTime(Utils.facesJson), loaded.LastModified);
+        Assert.False(Utils.IsFacesChanged(loaded.LastModified));
+        Assert.True(Utils.IsFacesChanged(loaded.LastModified.AddSeconds(-1)));
     }
 
     [Fact]
