@@ -275,7 +275,7 @@ namespace Faces.Detector
         }
 
         [ConfigurationProperty("databasePassword", DefaultValue = DefaultDatabasePassword, IsRequired = false)]
-        [StringValidator(InvalidCharacters = "~!@#$%^&*()[]{}/;'\"|\\", MinLength = 1, MaxLength = 60)]
+        [StringValidator(MinLength = 1, MaxLength = 60)]
         public string DatabasePassword
         {
             get { return this["databasePassword"].ToString(); }

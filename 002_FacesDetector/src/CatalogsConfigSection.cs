@@ -20,7 +20,7 @@ public class CatalogsConfigSection : ConfigurationSection
 		if ((object) reader == null)
 			throw new ArgumentNullException(nameof (reader));
 		CatalogsConfigSection configSection = new CatalogsConfigSection();
-		// DeserializeSection expects the reader positioned at the section's element.
+		// DeserializeSection expects the section's element to be the reader's next node.
 		configSection.DeserializeSection(reader);
 		return configSection;
 	}
@@ -34,12 +34,11 @@ public class CatalogsConfigSection : ConfigurationSection
 		{
 			using (XmlReader reader = XmlReader.Create((Stream) input))
 			{
-				// Skips nodes until the first whitespace node, which in a normally indented file
-				// follows the XML declaration; a file with no whitespace node runs past the end
-				// and never reaches a section.
-				while (reader.NodeType != XmlNodeType.Whitespace)
+				// Skips nodes until the section's element; its subtree reader starts just before it,
+				// indented or not.
+				while (reader.NodeType != XmlNodeType.Element)
 					reader.Read();
-				return CatalogsConfigSection.Get(reader);
+				return CatalogsConfigSection.Get(reader.ReadSubtree());
 			}
 		}
 	}

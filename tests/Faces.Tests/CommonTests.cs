@@ -67,22 +67,27 @@ public class CommonTests
     public void CatalogsConfigGivesCatalogNamesAndThumbnailFolders()
     {
         var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "catalogs.config");
-        File.WriteAllText(file, """
+        var indented = """
             <?xml version="1.0" encoding="utf-8"?>
             <ServerCatalogs facerecognition="false">
               <Catalogs>
-                <Catalog catalogName="NetCatalog" thumbnailsStorePath=" D:\Thumbs " unknown="1" />
+                <Catalog catalogName="NetCatalog" thumbnailsStorePath=" D:\Thumbs " databasePassword="p@ss!" unknown="1" />
                 <Catalog catalogName="Other" />
               </Catalogs>
             </ServerCatalogs>
-            """);
+            """;
+        foreach (var text in new[] { indented, string.Concat(indented.Split('\n').Select(x => x.Trim())) })
+        {
+            File.WriteAllText(file, text);
+            var section = Task.Run(() => CatalogsConfigSection.GetServiceSection(file));
+            Assert.True(section.Wait(TimeSpan.FromSeconds(10)));
 
-        var section = CatalogsConfigSection.GetServiceSection(file);
-
-        var catalogs = section.Catalogs.Cast<CatalogConfig>().ToList();
-        Assert.Equal(new[] { "NetCatalog", "Other" }, catalogs.Select(x => x.CatalogName));
-        Assert.Equal("D:\\Thumbs", catalogs[0].ThumbnailsStorePath);
-        Assert.Equal("", catalogs[1].ThumbnailsStorePath);
-        Assert.False(section.FaceRecognition);
+            var catalogs = section.Result.Catalogs.Cast<CatalogConfig>().ToList();
+            Assert.Equal(new[] { "NetCatalog", "Other" }, catalogs.Select(x => x.CatalogName));
+            Assert.Equal("D:\\Thumbs", catalogs[0].ThumbnailsStorePath);
+            Assert.Equal("p@ss!", catalogs[0].DatabasePassword);
+            Assert.Equal("", catalogs[1].ThumbnailsStorePath);
+            Assert.False(section.Result.FaceRecognition);
+        }
     }
 }
