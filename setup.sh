@@ -9,5 +9,5 @@ service rabbitmq-server start
 su postgres -c "psql -q -c \"alter user postgres password 'postgres'\""
 if ! su postgres -c "psql -Atc \"select 1 from pg_database where datname = 'NetCatalog'\"" | grep -q 1; then
   su postgres -c "createdb NetCatalog"
-  su postgres -c "psql -q -v ON_ERROR_STOP=1 -d NetCatalog" < 002_FacesDetector/schema.sql
+  su postgres -c "psql -q -v ON_ERROR_STOP=1 -d NetCatalog" < Faces.Detector/schema.sql
 fi
