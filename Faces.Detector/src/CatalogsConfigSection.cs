@@ -17,7 +17,7 @@ public class CatalogsConfigSection : ConfigurationSection
 	protected override bool OnDeserializeUnrecognizedAttribute(string name, string value) => true;
 
 	public static CatalogsConfigSection Get(XmlReader reader) {
-		if ((object) reader == null)
+		if (reader == null)
 			throw new ArgumentNullException(nameof (reader));
 		CatalogsConfigSection configSection = new CatalogsConfigSection();
 		// DeserializeSection expects the section's element to be the reader's next node.
@@ -32,13 +32,13 @@ public class CatalogsConfigSection : ConfigurationSection
 	public static CatalogsConfigSection GetServiceSection(string filePath) {
 		using (FileStream input = File.OpenRead(filePath))
 		{
-			using (XmlReader reader = XmlReader.Create((Stream) input))
+			using (XmlReader reader = XmlReader.Create(input))
 			{
 				// Skips nodes until the section's element; its subtree reader starts just before it,
 				// indented or not.
 				while (reader.NodeType != XmlNodeType.Element)
 					reader.Read();
-				return CatalogsConfigSection.Get(reader.ReadSubtree());
+				return Get(reader.ReadSubtree());
 			}
 		}
 	}
@@ -46,64 +46,64 @@ public class CatalogsConfigSection : ConfigurationSection
 	[ConfigurationProperty("Catalogs")]
 	public CatalogCollection Catalogs {
 		get => (CatalogCollection) this["Catalogs"];
-		set => this["Catalogs"] = (object) value;
+		set => this["Catalogs"] = value;
 	}
 
 	[ConfigurationProperty("disableCheckUpdates", DefaultValue = false, IsRequired = false)]
 	public bool DisableCheckUpdates {
 		get => (bool) this["disableCheckUpdates"];
-		set => this["disableCheckUpdates"] = (object) value;
+		set => this["disableCheckUpdates"] = value;
 	}
 
 	[ConfigurationProperty("initialFileDefaultFolder", DefaultValue = "", IsRequired = false)]
 	[StringValidator(InvalidCharacters = "/*?<>|")]
 	public string InitialFileDefaultFolder {
 		get => this["initialFileDefaultFolder"].ToString().Trim();
-		set => this["initialFileDefaultFolder"] = (object) value;
+		set => this["initialFileDefaultFolder"] = value;
 	}
 
 	[ConfigurationProperty("defaultMediaStorePath", DefaultValue = "", IsRequired = false)]
 	[StringValidator(InvalidCharacters = "/*?<>|")]
 	public string DefaultMediaStorePath {
 		get => this["defaultMediaStorePath"].ToString().Trim();
-		set => this["defaultMediaStorePath"] = (object) value;
+		set => this["defaultMediaStorePath"] = value;
 	}
 
 	[ConfigurationProperty("defaultThumbnailsStorePath", DefaultValue = "", IsRequired = false)]
 	[StringValidator(InvalidCharacters = "/*?<>|")]
 	public string DefaultThumbnailsStorePath {
 		get => this["defaultThumbnailsStorePath"]?.ToString().Trim();
-		set => this["defaultThumbnailsStorePath"] = (object) value;
+		set => this["defaultThumbnailsStorePath"] = value;
 	}
 
 	[ConfigurationProperty("checkdirsonstart", DefaultValue = true, IsRequired = false)]
 	public bool CheckDirsOnStart {
 		get => (bool) this["checkdirsonstart"];
-		set => this["checkdirsonstart"] = (object) value;
+		set => this["checkdirsonstart"] = value;
 	}
 
 	[ConfigurationProperty("facerecognition", DefaultValue = true, IsRequired = false)]
 	public bool FaceRecognition {
 		get => (bool) this["facerecognition"];
-		set => this["facerecognition"] = (object) value;
+		set => this["facerecognition"] = value;
 	}
 
 	[ConfigurationProperty("enableVideoPreview", DefaultValue = false, IsRequired = false)]
 	public bool EnableVideoPreview {
 		get => (bool) this["enableVideoPreview"];
-		set => this["enableVideoPreview"] = (object) value;
+		set => this["enableVideoPreview"] = value;
 	}
 
 	[ConfigurationProperty("videoConvertPriority", DefaultValue = "low", IsRequired = false)]
 	public string VideoConvertPriority {
 		get => (string) this["videoConvertPriority"];
-		set => this["videoConvertPriority"] = (object) value;
+		set => this["videoConvertPriority"] = value;
 	}
 
 	[ConfigurationProperty("disableautodect", DefaultValue = false, IsRequired = false)]
 	public bool DisableAutodect {
 		get => (bool) this["disableautodect"];
-		set => this["disableautodect"] = (object) value;
+		set => this["disableautodect"] = value;
 	}
 
 	/// <summary>
@@ -112,6 +112,6 @@ public class CatalogsConfigSection : ConfigurationSection
 	[ConfigurationProperty("securitylinks", DefaultValue = false, IsRequired = false)]
 	public bool SecurityLinks {
 		get => (bool) this["securitylinks"];
-		set => this["securitylinks"] = (object) value;
+		set => this["securitylinks"] = value;
 	}
 }
