@@ -26,16 +26,16 @@ public class ClusteringFacesConsumer : IConsumer<ClusteringFaces>
   {
     try
     {
-      logger.LogDebug("Clustering from consumer", Array.Empty<object>());
+      logger.LogDebug("Clustering from consumer");
       Stopwatch sw = Stopwatch.StartNew();
       // The token only stops the work from starting; once Process has begun it runs to the end.
       await Task.Run(() => clusteringAndPredictionFaces.Process(context.Message.CatalogDbName), context.CancellationToken);
       sw.Stop();
-      logger.LogDebug(sw.Elapsed.ToString(), Array.Empty<object>());
+      logger.LogDebug(sw.Elapsed.ToString());
     }
     catch (Exception ex)
     {
-      logger.LogError(ex, "Exception throw on clustering faces", Array.Empty<object>());
+      logger.LogError(ex, "Exception throw on clustering faces");
     }
   }
 }
