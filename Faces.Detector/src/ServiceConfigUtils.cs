@@ -20,9 +20,9 @@ public partial class ServiceConfigUtils
         return result.ToString().Trim(new char[] { '"' });
     }
     
-    public static string GenerateConfigPath(string serviceLine)
+    public static string GenerateConfigPath(string serviceName)
     {
-        var path = GetInstalledServicePath(serviceLine);
+        var path = GetInstalledServicePath(serviceName);
         if (string.IsNullOrEmpty(path))
             return null;
         // The config file is looked up next to the installed service executable.
@@ -70,11 +70,11 @@ public partial class ServiceConfigUtils
         {
             ExeConfigurationFileMap map = new ExeConfigurationFileMap();
             map.ExeConfigFilename = configPath;
-            configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
         }
         else
         {
-            configuration = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
         }
         // Returns null when the ServerCatalogs section is absent.
         return (CatalogsConfigSection)configuration.GetSection("ServerCatalogs");
@@ -83,7 +83,7 @@ public partial class ServiceConfigUtils
     public static string GetThumbDir(string catalogName)
     {
         // Throws if the service is not installed, since GetDirectoryName then gets null.
-        var configPath = Path.Combine(Path.GetDirectoryName(GenerateConfigPath(ServiceConfigUtils.SystemServiceName)), "catalogs.config");
+        var configPath = Path.Combine(Path.GetDirectoryName(GenerateConfigPath(SystemServiceName)), CatalogConfig.ConfigFileName);
         var serverCatalogSection = CatalogsConfigSection.GetServiceSection(configPath);
         foreach (CatalogConfig catalog in serverCatalogSection.Catalogs)
         {
@@ -93,6 +93,6 @@ public partial class ServiceConfigUtils
                 return catalog.ThumbnailsStorePath;
             }
         }
-        return ServiceConfigUtils.GetThumbnailsStorePath(null, ServiceConfigUtils.GetUserSecurityIdentifier(ServiceConfigUtils.SystemServiceName));
+        return GetThumbnailsStorePath(null, GetUserSecurityIdentifier(SystemServiceName));
     }
 }
