@@ -18,23 +18,23 @@ namespace Faces.Detector
     /// </summary>
     public class DLibObjects
     {
-        private readonly string pathShape;
-        private readonly string recShape;
+        private readonly string shapeModelPath;
+        private readonly string recognitionModelPath;
         private readonly FrontalFaceDetector detector;
         private readonly ShapePredictor shapePredictor;
         private readonly LossMetric lossMetric;
 
         public DLibObjects(IConfiguration configuration)
         {
-            pathShape = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            pathShape = Path.Combine(pathShape, "landmodel.dat");
+            shapeModelPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            shapeModelPath = Path.Combine(shapeModelPath, "landmodel.dat");
 
-            recShape = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            recShape = Path.Combine(recShape, "model.dat");
+            recognitionModelPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            recognitionModelPath = Path.Combine(recognitionModelPath, "model.dat");
 
             detector = Dlib.GetFrontalFaceDetector();
-            shapePredictor = ShapePredictor.Deserialize(pathShape);
-            lossMetric = LossMetric.Deserialize(recShape);
+            shapePredictor = ShapePredictor.Deserialize(shapeModelPath);
+            lossMetric = LossMetric.Deserialize(recognitionModelPath);
         }
         public FrontalFaceDetector Detector => detector;
         public ShapePredictor ShapePredictor => shapePredictor;
