@@ -59,9 +59,8 @@ namespace Faces.Detector
                     }
                 }
             }
-            uint[] cluster = new uint[0];
             // Runs 100 iterations; labels come back in the range 0 to numClusters - 1.
-            Dlib.ChineseWhispers(edges, 100, out var numClusters, out cluster);
+            Dlib.ChineseWhispers(edges, 100, out var numClusters, out var cluster);
             // SamplePair wraps a native object, so each is released once clustering no longer
             // needs it.
             foreach (var edge in edges)
