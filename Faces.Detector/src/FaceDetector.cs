@@ -97,7 +97,7 @@ namespace Faces.Detector
                         ratio = 1;
                     }
 
-                    var faceRects = (detector.Operator(img));
+                    var faceRects = detector.Operator(img);
                     foreach (var faceRect in faceRects)
                     {
                         var face = new Face();
