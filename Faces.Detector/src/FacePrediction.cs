@@ -94,7 +94,6 @@ namespace Faces.Detector
             var addPredictions = new List<Prediction>();
             var removePredictions = new List<Prediction>();
 
-            var matrixSize = new MatrixTemplateSizeParameter(0, 1);
             var saveCount = 0;
             var allCount = 0;
             foreach (var face in faces)
