@@ -91,9 +91,6 @@ namespace Faces.Detector
 
         private void Predict(IEnumerable<FacePrd> faces, IEnumerable<FacePrd> ignored, IDictionary<Guid, IEnumerable<FacePrd>> persons)
         {
-            var addPredictions = new List<Prediction>();
-            var removePredictions = new List<Prediction>();
-
             var saveCount = 0;
             var allCount = 0;
             foreach (var face in faces)
